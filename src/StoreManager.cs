@@ -19,7 +19,7 @@ public class StoreManager : MonoBehaviour
 	}
 	public void showQuitMessage() 
 	{
-
+		gameQuit( string.Empty );
 	}
 	/// <summary>
 	/// The message is not used. Application.Quit does nothing in the Unity editor.
