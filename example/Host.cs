@@ -147,13 +147,16 @@ public static class Host
 				Frames( (int)Math.Round( F( w[1] ) * 60 ) );
 				break;
 			case "click":
-				GameObject b = Engine.objects.Find( g => g.name == w[1] && g.activeInHierarchy && g.GetComponent<Buttons>() != null );
-				if( b == null ) Console.WriteLine( "click: " + w[1] + " is not on screen" );
-				else
+				Engine.Step( delegate
 				{
-					b.transform.SendMessage( "OnMouseDown" );
-					b.transform.SendMessage( "OnMouseUp" );
-				}
+					GameObject b = Engine.objects.Find( g => g.name == w[1] && g.activeInHierarchy && g.GetComponent<Buttons>() != null );
+					if( b == null ) Console.WriteLine( "click: " + w[1] + " is not on screen" );
+					else
+					{
+						b.transform.SendMessage( "OnMouseDown" );
+						b.transform.SendMessage( "OnMouseUp" );
+					}
+				} );
 				break;
 			case "type":
 				gui.Find( "center/menuMain/Canvas/InputField" ).GetComponent<InputField>().text = line.Trim().Substring( 4 ).Trim();

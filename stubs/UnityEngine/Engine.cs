@@ -31,7 +31,10 @@ namespace UnityEngine
 			Random.rng = new System.Random( 1 );
 		}
 
-		public static void Step()
+		/// <summary>
+		/// One frame; the input's events (a click) come after Start and before Update.
+		/// </summary>
+		public static void Step( Action inputEvents = null )
 		{
 			AwakeAll();
 			foreach( MonoBehaviour b in Live() )
@@ -42,6 +45,7 @@ namespace UnityEngine
 					Call( b, "Start" );
 				}
 			}
+			if( inputEvents != null ) inputEvents();
 			foreach( MonoBehaviour b in Live() )
 			{
 				if( b.started && b.enabled && b.gameObject.activeInHierarchy ) Call( b, "Update" );
