@@ -11,12 +11,12 @@ namespace Holoville.HOTween.Core
 
 namespace Holoville.HOTween
 {
-	public enum EaseType { EaseOutQuad, EaseOutCubic, EaseInOutCubic, EaseOutElastic }
+	public enum EaseType { EaseOutCubic, EaseInOutCubic, EaseOutElastic }
 
 	public class TweenParms
 	{
 		internal List<KeyValuePair<string, object>> props = new List<KeyValuePair<string, object>>();
-		internal EaseType ease = EaseType.EaseOutQuad;
+		internal EaseType? ease;
 		internal float delay;
 		internal Action onComplete;
 
@@ -84,7 +84,8 @@ namespace Holoville.HOTween
 			return target.GetType().GetProperty( parms.props[i].Key );
 		}
 
-		private static float Eased( EaseType ease, float t )
+		// Without an ease: out quad.
+		private static float Eased( EaseType? ease, float t )
 		{
 			switch( ease )
 			{
