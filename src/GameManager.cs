@@ -994,8 +994,7 @@ public class GameManager : MonoBehaviour
 		{
 			myHerosCleanerTimer = 0f;
 
-			// Only the first inactive part is removed per second, and the return ends this Update
-			// early, so touch input, Escape and the host handoff are skipped on that frame.
+			// Only the first inactive part is removed per second.
 			for( int i = 0; i < myHeros.Count; i++ )
 			{
 				BaseHero bh = myHeros[i];
@@ -1010,7 +1009,7 @@ public class GameManager : MonoBehaviour
 
 					bh = null;
 					
-					return;
+					break;
 				}
 			}
 		}

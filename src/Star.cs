@@ -10,7 +10,7 @@ public class Star : MonoBehaviour
 {
 	private StarManager sMgr;
 	
-	private float starZ;
+	private float starZ = 700f;
 	
 	private Transform spriteOuter;
 	private Transform spriteInner;
