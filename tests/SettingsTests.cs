@@ -8,7 +8,7 @@ using System.Threading;
 using Xunit;
 using static GameTests;
 
-// Job 2: the settings file from the studio's web server (its stand-in, reached as a proxy).
+// The settings file from the studio's web server (its stand-in, reached as a proxy).
 public class SettingsTests
 {
 	static string Load( int proxyPort, bool mobile = false )
