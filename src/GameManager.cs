@@ -295,7 +295,7 @@ public class GameManager : MonoBehaviour
 
 		// Creates an unnamed visible, open room capped at totalPlayersAllowed, the same count the
 		// leaderboard preallocates.
-		PhotonNetwork.CreateRoom((string)null, true, true, totalPlayersAllowed);
+		PhotonNetwork.CreateRoom(null, true, true, totalPlayersAllowed);
 	}
 	
 	void OnJoinedRoom()
@@ -1069,7 +1069,7 @@ public class GameManager : MonoBehaviour
 					{
 						if( averagePing - bestPlayerLastPing >= 20 )
 						{
-							bool val = PhotonNetwork.SetMasterClient( bestPlayer );
+							PhotonNetwork.SetMasterClient( bestPlayer );
 						}
 					}
 				}
