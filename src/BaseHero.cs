@@ -277,11 +277,10 @@ public class BaseHero : Photon.MonoBehaviour
         float distX = neededPosition.x - centerX;
         float distY = neededPosition.y - centerY;
 
-        float asp = Mathf.Atan2(distY, distX);
-        float ast = asp;
+        float angle = Mathf.Atan2(distY, distX);
 
-        float cosA = Mathf.Cos(ast);
-        float sinA = Mathf.Sin(ast);
+        float cosA = Mathf.Cos(angle);
+        float sinA = Mathf.Sin(angle);
 
         float moveDist = (ma + mb - currentDist) * 0.5f  *1.001f * 0.2f;
 
@@ -372,9 +371,9 @@ public class BaseHero : Photon.MonoBehaviour
         float randX = Random.Range(-100.0f, 100.0f);
         float randY = Random.Range(-100.0f, 100.0f);
 
-        float newSp = Mathf.Atan2(randY, randX);
-        float newCos = Mathf.Cos(newSp);
-        float newSin = Mathf.Sin(newSp);
+        float newAngle = Mathf.Atan2(randY, randX);
+        float newCos = Mathf.Cos(newAngle);
+        float newSin = Mathf.Sin(newAngle);
 
         //Stop Collision for a while
         GameMgr.noSelfCollisinTimer = 0.3f;
@@ -511,7 +510,7 @@ public class BaseHero : Photon.MonoBehaviour
         float constValue = Mathf.Clamp(mass,10.0f,250.0f);
         //slow down in some ratio
         float constSpeed = -45 * (constValue - 10) / 240.0f + 60;
-        float sp = 0;
+        float angle = 0;
         if (!GameMgr.mobileVersion) {
 
             Vector3 mPos = Camera.main.WorldToScreenPoint(transform.position);
@@ -519,33 +518,31 @@ public class BaseHero : Photon.MonoBehaviour
             float dx = Input.mousePosition.x - mPos.x;
             float dy = Input.mousePosition.y - mPos.y;
 
-            sp = Mathf.Atan2(dy, dx);
+            angle = Mathf.Atan2(dy, dx);
         } else {
 
             if (joyPos.dragging)
-                sp = joyPos.mAngle;
+                angle = joyPos.mAngle;
             else { 
                 constSpeed = 0;
             }
         }
 
 
-        _cos = Mathf.Cos(sp);
-        _sin = Mathf.Sin(sp);
+        _cos = Mathf.Cos(angle);
+        _sin = Mathf.Sin(angle);
 
-        float dist1 = constSpeed;
-
-        speedX = dist1 * _cos;
-        speedY = dist1 * _sin;
+        speedX = constSpeed * _cos;
+        speedY = constSpeed * _sin;
 
         if (GameMgr.mobileVersion && GameMgr.myHeros.Count > 1) {
 
             float comDX = GameMgr.heroAvgPos.x - transform.position.x;
             float comDY = GameMgr.heroAvgPos.y - transform.position.y;
 
-            float comSp = Mathf.Atan2(comDY, comDX);
-            float com_cos = Mathf.Cos(comSp);
-            float com_sin = Mathf.Sin(comSp);
+            float comAngle = Mathf.Atan2(comDY, comDX);
+            float com_cos = Mathf.Cos(comAngle);
+            float com_sin = Mathf.Sin(comAngle);
 
             float constComSpeed = -50 * (constValue - 10) / 240.0f + 65;
 
