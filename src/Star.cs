@@ -49,7 +49,7 @@ public class Star : MonoBehaviour
 	}
 	public void setLiveInRandomPos() 
 	{
-		Vector3 tpos = new Vector3(Random.Range(-750f,750f),Random.Range(-750f,750f),700f);
+		Vector3 tpos = new Vector3(Random.Range(-750f,750f),Random.Range(-750f,750f),starZ);
 		GameObject[] heros = GameObject.FindGameObjectsWithTag("hero");
 		bool canUse = true;
 		if(heros.Length > 0) {
@@ -90,20 +90,20 @@ public class Star : MonoBehaviour
 		float tx = Random.Range(-100f,100f);
 		float ty = Random.Range(-100f,100f);
 		float angle = Mathf.Atan2(ty,tx);
-		float xx = Mathf.Cos(angle);
-		float yy = Mathf.Sin(angle);
+		float cosA = Mathf.Cos(angle);
+		float sinA = Mathf.Sin(angle);
 		transform.position = _pos;
 		// The offset has a random direction and a length from 100 to 150.
-		Vector2 bb = new Vector2((100f+Random.Range(0f,50f))*xx,(100f+Random.Range(0f,50f))*yy);
+		Vector2 offset = new Vector2((100f+Random.Range(0f,50f))*cosA,(100f+Random.Range(0f,50f))*sinA);
 		// A component that would reach ±750 is flipped. With x 700 and offset 120, the target
 		// becomes 580.
-		if(_pos.x+bb.x >= 750f || _pos.x+bb.x <= -750f) { //constrain to arena
-			bb.x = bb.x*-1f;
+		if(_pos.x+offset.x >= 750f || _pos.x+offset.x <= -750f) { //constrain to arena
+			offset.x = offset.x*-1f;
 		}
-		if(_pos.y+bb.y >= 750f || _pos.y+bb.y <= -750f) { //constrain to arena
-			bb.y = bb.y*-1f;
+		if(_pos.y+offset.y >= 750f || _pos.y+offset.y <= -750f) { //constrain to arena
+			offset.y = offset.y*-1f;
 		}
-		HOTween.To(transform,1.4f,new TweenParms().Prop("position",new Vector3(_pos.x+bb.x,_pos.y+bb.y,700f)).Ease(EaseType.EaseOutCubic).OnComplete(setLiveCompleted));
+		HOTween.To(transform,1.4f,new TweenParms().Prop("position",new Vector3(_pos.x+offset.x,_pos.y+offset.y,starZ)).Ease(EaseType.EaseOutCubic).OnComplete(setLiveCompleted));
 		transform.localScale = new Vector3(0.4f,0.4f,0.4f);
 		HOTween.To(transform,0.4f,new TweenParms().Prop("localScale",new Vector3(1f,1f,1f)).Ease(EaseType.EaseOutElastic));
 		// This records the start point. Update refreshes pos every frame while the tween runs.
